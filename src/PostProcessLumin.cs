@@ -76,7 +76,9 @@ namespace UnityEditor.Lumin
             _Runner.AddNextTask(new VerifyMLSDKTask());
             _Runner.AddNextTask(new VerifyPackageName());
             _Runner.AddNextTask(new VerifyDeviceTask());
+            _Runner.AddNextTask(new TerminateExistingInstance());
             _Runner.AddNextTask(new InstallStreamingAssetsTask());
+            _Runner.AddNextTask(new ExtractPlatformRequirementsTask());
             _Runner.AddNextTask(new IL2CPPCodeGenTask());
             _Runner.AddNextTask(new BundlePluginsTask());
             _Runner.AddNextTask(new CopyResourcesTask());

@@ -13,6 +13,7 @@ using UnityEditor.Lumin.Packaging.Manifest;
 using UnityEditor.Lumin.PostProcessor;
 using UnityEditor.Lumin.Utils;
 using UnityEngine;
+using Application = UnityEngine.Application;
 
 namespace UnityEditor.Lumin.Packaging
 {

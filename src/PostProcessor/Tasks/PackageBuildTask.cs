@@ -141,21 +141,21 @@ namespace UnityEditor.Lumin.PostProcessor.Tasks
 		}
 
 		/// <summary>
-		/// Yields one filter per staged location. Filters with searchSubDirs: false look only at
+		/// Yields one filter per staged location. Filters with recursive: false look only at
 		/// the top level of their directory, so the Data filter picks up loose files but not
 		/// Data/Managed or Data/Native, which get their own filters for one named file each.
 		/// </summary>
 		IEnumerable<PackageFilter> GetPackageFilters()
 		{
-			yield return new PackageFilter(_StagingArea, "Player.elf", searchSubDirs: false); // Player binary
-			yield return new PackageFilter(Path.Combine(_StagingArea, "Data"), "*", searchSubDirs: false);
-			yield return new PackageFilter(Utils.PathHelper.Combine(_StagingArea, "Data", "Managed", "Metadata"), "global-metadata.dat", searchSubDirs: false); // il2cpp-generated data
-			yield return new PackageFilter(Utils.PathHelper.Combine(_StagingArea, "Data", "Native"), "libil2cpp.so", searchSubDirs: false); // il2cpp-generated data
+			yield return new PackageFilter(_StagingArea, "Player.elf", recursive: false); // Player binary
+			yield return new PackageFilter(Path.Combine(_StagingArea, "Data"), "*", recursive: false);
+			yield return new PackageFilter(Utils.PathHelper.Combine(_StagingArea, "Data", "Managed", "Metadata"), "global-metadata.dat", recursive: false); // il2cpp-generated data
+			yield return new PackageFilter(Utils.PathHelper.Combine(_StagingArea, "Data", "Native"), "libil2cpp.so", recursive: false); // il2cpp-generated data
 			yield return new PackageFilter(Utils.PathHelper.Combine(_StagingArea, "Data", "Plugins"), "*");
 			yield return new PackageFilter(Utils.PathHelper.Combine(_StagingArea, "Data", "Resources"), "*");
 			yield return new PackageFilter(Utils.PathHelper.Combine(_StagingArea, "Data", "StreamingAssets"), "*");
 			yield return new PackageFilter(Utils.PathHelper.Combine(_StagingArea, "Data", "UnitySubsystems"), "*");
-			yield return new PackageFilter(Utils.PathHelper.Combine(_StagingArea, "Icon"), "*");
+			yield return new PackageFilter(Utils.PathHelper.Combine(_StagingArea, "Icon"), "*", recursive: true); // Icon/Model and Icon/Portal
 			var cpp_lib_name = "c++_shared";
 			// Looks up the shared or static library; a null result throws here during enumeration,
 			// not when GetPackageFilters is first called.
@@ -164,7 +164,7 @@ namespace UnityEditor.Lumin.PostProcessor.Tasks
 				throw new System.Exception("Unable to locate c++ runtime in Lumin SDK!");
 			// This filter points into the SDK, outside the staging area, and matches only the
 			// library's file name.
-			yield return new PackageFilter(System.IO.Path.GetDirectoryName(lib), System.IO.Path.GetFileName(lib), searchSubDirs: false);
+			yield return new PackageFilter(System.IO.Path.GetDirectoryName(lib), System.IO.Path.GetFileName(lib), recursive: false);
 		}
 
 

@@ -461,6 +461,11 @@ internal class DeployBuildTask : BasicTask
     {
       _ctx = ctx;
 
+      // With install in builds folder the staged data was moved there and no package was made, so
+      // there is nothing to deploy.
+      if( ctx.InstallInBuildsFolder )
+        return;
+
       if (!Directory.Exists(_InstallPath))
       {
         Directory.CreateDirectory(_InstallPath);
@@ -495,9 +500,9 @@ internal class DeployBuildTask : BasicTask
     {
       get
       {
-        // For example, identifier "com.example.app" is looked up as ".out/com.example.app.<ext>"
+        // For example, package name "com.example.app" is looked up as ".out/com.example.app.<ext>"
         // under the Mabu staging folder, once for each SDK package extension.
-        return GetPackageFile( Path.Combine( PathHelper.Combine( _MabuStaging, ".out" ), PlayerSettings.applicationIdentifier ) );
+        return GetPackageFile( Path.Combine( PathHelper.Combine( _MabuStaging, ".out" ), _ctx.PackageName ) );
 
       }
     }

@@ -13,6 +13,7 @@ using System.Text;
 using System.Text.RegularExpressions;
 using UnityEditor.Lumin.PostProcessor;
 using UnityEngine;
+using Debug = UnityEngine.Debug;
 using Utils = UnityEditor.Lumin.Utils;
 
 namespace UnityEditor.Lumin.PostProcessor.Tasks

@@ -7,6 +7,7 @@ using System.Diagnostics;
 using System.Linq;
 using UnityEditor.Lumin.PostProcessor;
 using UnityEngine;
+using Debug = UnityEngine.Debug;
 using Utils = UnityEditor.Lumin.Utils;
 
 namespace UnityEditor.Lumin.PostProcessor.Tasks
@@ -24,9 +25,8 @@ namespace UnityEditor.Lumin.PostProcessor.Tasks
 			// Issue a termination command to allow re-launching app after install
 			// on devices that are still running a previous version.
 			ProcessStartInfo mldbCommand;
-			// Uses the application identifier from PlayerSettings as it stands, not the lowercased
-			// ctx.PackageName.
-			mldbCommand = CreateMLDBCommand("terminate", PlayerSettings.GetApplicationIdentifier(BuildTargetGroup.Lumin));
+			// Uses the lowercased ctx.PackageName, the name the package is installed and launched under.
+			mldbCommand = CreateMLDBCommand("terminate", ctx.PackageName);
 
 			try
 			{

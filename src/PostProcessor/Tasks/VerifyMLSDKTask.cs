@@ -21,7 +21,7 @@ namespace UnityEditor.Lumin.PostProcessor.Tasks
 
         public override void Execute(PostProcessorContext ctx)
 		{
-			var sdk = SDK.Find(warn: true);
+			var sdk = SDK.Find(prompt: true);
 
 			ctx.SDK = sdk;
 

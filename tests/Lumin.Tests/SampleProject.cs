@@ -33,7 +33,7 @@ namespace Lumin.Tests
                 FileUtil.CopyFileOrDirectory(Path.Combine(RepoRoot, "example", "SampleProject"), Root);
             Directory.SetCurrentDirectory(Root);
             foreach (var dir in new[] { "Library", "Temp", "Builds", "MldbState" }) FileUtil.DeleteFileOrDirectory(dir);
-            foreach (var file in new[] { "ProjectSettings/ProjectSettings.txt", "Assets/Plugins/Lumin/manifest.xml" })
+            foreach (var file in new[] { "ProjectSettings/ProjectSettings.txt", "Assets/Plugins/Lumin/manifest.xml", "Assets/Scenes/Main.unity" })
                 File.Copy(Path.Combine(RepoRoot, "example", "SampleProject", file), file, true);
             Environment.SetEnvironmentVariable("MLDB_STATE_DIR", Path.Combine(Root, "MldbState"));
             EditorPrefs.SetString("LuminSDKRoot", SdkPath);

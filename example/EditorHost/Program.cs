@@ -107,7 +107,7 @@ public static class EditorHost
         var importers = PluginImporter.GetAllImporters();
         foreach (var importer in importers)
             Console.WriteLine($"{importer.assetPath} -> {extension.CalculateFinalPluginPath("Lumin", importer)}");
-        Console.WriteLine(extension.CheckFileCollisions("Lumin") ? "Plug-in collisions found: a build would fail." : "No plug-in collisions.");
+        Console.WriteLine(extension.CheckFileCollisions("Lumin") ? "Plug-in collisions found." : "No plug-in collisions.");
         extension.OnPlatformSettingsGUI(new PluginImporterInspector(importers));
     }
 

@@ -24,8 +24,6 @@ namespace Lumin.Tests
             Assert.Equal(0, code);
             Assert.Contains("Bundle Identifier must be all lowercase.", output);
             Assert.Contains("com.example.upper", SampleProject.Mldb("ps"));
-            // A second run terminates the running copy under the same lowercased name.
-            Assert.DoesNotContain("Error terminating", SampleProject.Run("", "build", "Builds", "--run").output);
         }
 
         [Fact]

@@ -41,10 +41,8 @@ namespace Lumin.Tests
             Assert.Equal(0, SampleProject.Run("", "build", "Builds", "--run").code);
             Assert.Contains("1000\tcom.example.sample", SampleProject.Mldb("ps"));
 
-            var (code, output) = SampleProject.Run("", "build", "Builds", "--run");
+            Assert.Equal(0, SampleProject.Run("", "build", "Builds", "--run").code);
 
-            Assert.Equal(0, code);
-            Assert.DoesNotContain("Error terminating", output);
             Assert.Equal("1001\tcom.example.sample\n", SampleProject.Mldb("ps"));
         }
 

@@ -106,15 +106,18 @@ namespace Lumin.Tests
         }
 
         [Fact]
-        public void Requirements_WithNoAttributedTypeInUseTheDefaultsStand()
+        public void Requirements_WithNoAttributedTypeInUseTheDefaultsAndEngineTypePrivilegesStand()
         {
             File.WriteAllText("Assets/Scenes/Main.unity", "--- !u!1 &1\nGameObject:\n  m_Name: Empty\n");
+            File.WriteAllText("Assets/Scripts/Recorder.cs", "public class Recorder { public int Count() { return UnityEngine.Microphone.devices.Length; } }");
 
-            Assert.Equal(0, SampleProject.Run("", "build", "Builds").code);
+            try { Assert.Equal(0, SampleProject.Run("", "build", "Builds").code); }
+            finally { File.Delete("Assets/Scripts/Recorder.cs"); }
 
             var manifest = SampleProject.ReadEntry("Builds/Sample.mpk", "manifest.xml");
             Assert.Contains("ml:min_api_level=\"2\"", manifest);
             Assert.DoesNotContain("CameraCapture", manifest);
+            Assert.Contains("ml:name=\"AudioCaptureMic\"", manifest);
         }
 
         [Fact]

@@ -236,7 +236,7 @@ namespace UnityEditor.Lumin.PostProcessor.Tasks
 		void WriteMabuOutput(string path, string output)
 		{
 			List<string> warnings = new List<string>();
-			using (var fStream = File.OpenWrite(path))
+			using (var fStream = File.Create(path))
 			{
 				using (var sw = new StreamWriter(fStream))
 				{

@@ -306,10 +306,12 @@ internal class ExtractPlatformRequirementsTask : BasicTask
       if( m_PrivilegeAttributes.Count > 0 )
       {
         // This branch runs only when at least one attributed privilege type was included. It
-        // appends the attribute privileges and the engine-type privileges, and Distinct drops
-        // repeats, so the default plus "Internet" named twice gives two entries.
-        permissions = permissions.Concat( m_PrivilegeAttributes.SelectMany( a => a.Privileges ) ).Concat( PrivilegesForEngineTypes( m_Checker ) ).Distinct().ToArray();
+        // appends the attribute privileges.
+        permissions = permissions.Concat( m_PrivilegeAttributes.SelectMany( a => a.Privileges ) ).ToArray();
       }
+      // The engine-type privileges are added with or without attributed types, and Distinct drops
+      // repeats, so the default plus "Internet" named twice gives two entries.
+      permissions = permissions.Concat( PrivilegesForEngineTypes( m_Checker ) ).Distinct().ToArray();
 
       ctx.RequiredPermissions = permissions;
     }

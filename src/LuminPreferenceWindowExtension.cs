@@ -13,7 +13,7 @@ namespace UnityEditor.Lumin
 {
   internal class LuminPreferenceWindowExtension : IPreferenceWindowExtension
   {
-    public static readonly GUIContent kSdkWarningMsg = EditorGUIUtility.TrTextContent("Lumin SDK not found", null, (Texture) null);
+    public static readonly GUIContent kSdkWarningMsg = EditorGUIUtility.TrTextContent("Lumin SDK not found");
     private string m_LuminSdkPath = string.Empty;
 
     public void ReadPreferences()
@@ -33,25 +33,22 @@ namespace UnityEditor.Lumin
 
     public void ShowExternalApplications()
     {
-      EditorGUILayout.LabelField(EditorGUIUtility.TrTextContent("Lumin", (string) null, (Texture) null), EditorStyles.boldLabel, new GUILayoutOption[0]);
-      GUILayout.BeginHorizontal(new GUILayoutOption[0]);
-      GUILayout.Label("SDK", new GUILayoutOption[1]
-      {
-        GUILayout.MinWidth(30f)
-      });
+      EditorGUILayout.LabelField(EditorGUIUtility.TrTextContent("Lumin"), EditorStyles.boldLabel);
+      GUILayout.BeginHorizontal();
+      GUILayout.Label("SDK", GUILayout.MinWidth(30f));
       // The delayed field hands back typed text only when editing ends. A typed path is kept even
       // if it is invalid, and only the error box below flags it.
-      this.m_LuminSdkPath = EditorGUILayout.DelayedTextField(this.m_LuminSdkPath, new GUILayoutOption[0]);
-      if (GUILayout.Button("Browse", EditorStyles.miniButton, new GUILayoutOption[0]))
+      this.m_LuminSdkPath = EditorGUILayout.DelayedTextField(this.m_LuminSdkPath);
+      if (GUILayout.Button("Browse", EditorStyles.miniButton))
       {
-        string str = EditorUtility.OpenFolderPanel("Lumin SDK Location", this.m_LuminSdkPath, "");
-        if (!string.IsNullOrEmpty(str))
+        string path = EditorUtility.OpenFolderPanel("Lumin SDK Location", this.m_LuminSdkPath, "");
+        if (!string.IsNullOrEmpty(path))
         {
-          GUI.FocusControl((string) null);
+          GUI.FocusControl(null);
           // A browsed folder replaces the path only if it differs and passes SDK.IsPathValid; an
           // invalid choice is silently ignored.
-          if (string.Compare(this.m_LuminSdkPath, str) != 0 && SDK.IsPathValid(str))
-            this.m_LuminSdkPath = str;
+          if (string.Compare(this.m_LuminSdkPath, path) != 0 && SDK.IsPathValid(path))
+            this.m_LuminSdkPath = path;
         }
       }
       GUILayout.EndHorizontal();
@@ -59,7 +56,7 @@ namespace UnityEditor.Lumin
       // initial empty path.
       if (SDK.IsPathValid(this.m_LuminSdkPath))
         return;
-      EditorGUILayout.HelpBox(LuminPreferenceWindowExtension.kSdkWarningMsg.text, MessageType.Error, true);
+      EditorGUILayout.HelpBox(kSdkWarningMsg.text, MessageType.Error, true);
     }
   }
 }

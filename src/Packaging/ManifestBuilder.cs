@@ -65,8 +65,8 @@ namespace UnityEditor.Lumin.Packaging
             if (appElement == null || privs == null) return;
             foreach (var priv in privs)
             {
-                var nl = appElement.Elements("uses-privilege").Where(n => (string) n.Attribute(ML + "name") == priv);
-                if (nl.FirstOrDefault() == null)
+                var existing = appElement.Elements("uses-privilege").Where(n => (string) n.Attribute(ML + "name") == priv);
+                if (existing.FirstOrDefault() == null)
                 {
                     appElement.Add(new XElement("uses-privilege", CreateAttribute("name", priv)));
                 }

@@ -32,17 +32,17 @@ namespace UnityEditor.Lumin.Packaging
 
 		public void WriteToFile(string path, bool addToExisting = false)
 		{
-			Action<System.IO.Stream, string> writeData = (_stream, str) =>
+			Action<System.IO.Stream, string> writeData = (stream, str) =>
 			{
 				var data = Encoding.UTF8.GetBytes(str);
-				_stream.Write(data, 0, data.Length);
+				stream.Write(data, 0, data.Length);
 			};
 
 			string dir = System.IO.Path.GetDirectoryName(path);
 			if (!System.IO.Directory.Exists(dir))
 				System.IO.Directory.CreateDirectory(dir);
 
-			string pkg_str = _Package.ToString();
+			string packageText = _Package.ToString();
 			// With addToExisting and an existing file, the file is never overwritten. It gains our
 			// text when it has no USES line, stays as it is when it already contains our trimmed
 			// text, and otherwise throws.
@@ -63,8 +63,8 @@ namespace UnityEditor.Lumin.Packaging
 				}
 				else
 				{
-					// usesMatches >0 and pkg_str is different from curr Package then we throw an exception
-					if (usesMatches.Count > 0 && !currPackage.Contains(pkg_str.Trim()))
+					// usesMatches >0 and packageText is different from curr Package then we throw an exception
+					if (usesMatches.Count > 0 && !currPackage.Contains(packageText.Trim()))
 					{
 						throw new Exception("Package file " + path +
 						                    " already has a USES declaration! You may not have your own \"USES=\" statement in the .package file. Please remove it and try again.");
@@ -78,7 +78,7 @@ namespace UnityEditor.Lumin.Packaging
 				{
 					// Without addToExisting, or when the file is absent, the file is created or
 					// truncated and filled with the package text.
-					writeData(fStream, pkg_str);
+					writeData(fStream, packageText);
 				}
 			}
 		}

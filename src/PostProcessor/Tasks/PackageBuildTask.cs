@@ -241,12 +241,12 @@ namespace UnityEditor.Lumin.PostProcessor.Tasks
 				using (var sw = new StreamWriter(fStream))
 				{
 					var lines = output.Split(new string[] { System.Environment.NewLine }, System.StringSplitOptions.None);
-					foreach(var l in lines)
+					foreach(var line in lines)
 					{
-						var l1 = l.Trim();
-						if (l1.StartsWith("mabu: warning:"))
-							warnings.Add(l1.Replace("mabu: warning:", ""));
-						sw.WriteLine(l1);
+						var trimmed = line.Trim();
+						if (trimmed.StartsWith("mabu: warning:"))
+							warnings.Add(trimmed.Replace("mabu: warning:", ""));
+						sw.WriteLine(trimmed);
 					}
 				}
 			}

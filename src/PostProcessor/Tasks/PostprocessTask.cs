@@ -674,8 +674,8 @@ internal class IL2CPPCodeGenTask : BasicTask
     {
       var stagingArea       = ctx.StagingArea;
       var stagingAreaData   = ctx.StagingAreaData;
-      var stagingAreaDatac  = ctx.StagingAreaDataManaged;
-      var metadata          = PathHelper.Combine( stagingAreaDatac, "Metadata" );
+      var stagingAreaDataManaged = ctx.StagingAreaDataManaged;
+      var metadata          = PathHelper.Combine( stagingAreaDataManaged, "Metadata" );
       var nativeDir         = PathHelper.Combine( stagingArea, "Native" );
       var resources         = PathHelper.Combine( stagingAreaData, "Resources" );
 
@@ -702,7 +702,7 @@ internal class IL2CPPCodeGenTask : BasicTask
       UnityEditorInternal.IL2CPPUtils.CopyMetadataFiles( stagingAreaData, metadata );
 
       // Copy symmap
-      UnityEditorInternal.IL2CPPUtils.CopySymmapFile( nativeDir, stagingAreaDatac );
+      UnityEditorInternal.IL2CPPUtils.CopySymmapFile( nativeDir, stagingAreaDataManaged );
     }
 }
 

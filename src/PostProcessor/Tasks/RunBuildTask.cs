@@ -57,10 +57,10 @@ namespace UnityEditor.Lumin.PostProcessor.Tasks
 
 				// ensure there is at least 1 connected device.
 				mldbCommand = CreateMLDBCommand("devices");
-				var out_str = Utils.Command.Run(mldbCommand, null, "Error testing available devices");
+				var devicesOutput = Utils.Command.Run(mldbCommand, null, "Error testing available devices");
 				// Counts the occurrences of "device" in the output and subtracts one: two matches
 				// mean one device, while one match or none mean no device.
-				var connectedDevices = Regex.Matches(out_str, "device").Count - 1;
+				var connectedDevices = Regex.Matches(devicesOutput, "device").Count - 1;
 				// With no device this only logs an error; the build does not fail here.
 				if (connectedDevices < 1)
 				{

@@ -25,11 +25,11 @@ namespace UnityEditor.Lumin.PostProcessor.Tasks
 
 				// Verify device is connected
 				ProcessStartInfo mldbCommand = CreateMLDBCommand("devices");
-				var out_str = Utils.Command.Run(mldbCommand, null, "Error testing available devices");
+				var devicesOutput = Utils.Command.Run(mldbCommand, null, "Error testing available devices");
 
 				// Uses the same count as RunBuildTask: matches of "device" minus one, so a single
 				// match means no device.
-				var connectedDevices = Regex.Matches(out_str, "device").Count - 1;
+				var connectedDevices = Regex.Matches(devicesOutput, "device").Count - 1;
 				if (connectedDevices < 1)
 				{
 					PresentBuildAbortOption(ctx, "Unable to verify a device is connected for auto-run.", cancelAutoRun: true);

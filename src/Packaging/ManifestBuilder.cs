@@ -95,7 +95,7 @@ namespace UnityEditor.Lumin.Packaging
                 }
 
                 // Set up the 'application' element
-                var appElement = doc.Descendants("application").Select(node => node).SingleOrDefault();
+                var appElement = doc.Descendants("application").SingleOrDefault();
 
                 if (appElement != null)
                 {
@@ -143,7 +143,7 @@ namespace UnityEditor.Lumin.Packaging
                     componentElement.SetAttributeValue(ML + "type", (PlayerSettings.Lumin.isChannelApp ? Manifest.ComponentType.COMPONENT_TYPE_HUB_IMMERSIVE_APP : Manifest.ComponentType.COMPONENT_TYPE_FULLSCREEN));
 
                     // Ensure that icon folder names are correct (we are not currently processing icons)
-                    var iconElement = componentElement.Descendants("icon").Select(node => node).SingleOrDefault();
+                    var iconElement = componentElement.Descendants("icon").SingleOrDefault();
                     if (iconElement != null)
                     {
                         iconElement.SetAttributeValue(ML + "model_folder", "Icon/Model");

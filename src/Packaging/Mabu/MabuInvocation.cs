@@ -65,9 +65,8 @@ namespace UnityEditor.Lumin.Packaging.Mabu {
         yield return string.Format("-o \"{0}\"", OutDir);
         yield return string.Format("-m \"{0}\"", ManifestFile);
         yield return "-v";
-        var certPath = CertPath;
         if (PlayerSettings.Lumin.signPackage) {
-          yield return string.Format("-s \"{0}\"", certPath);
+          yield return string.Format("-s \"{0}\"", CertPath);
         } else {
           yield return "--allow-unsigned";
         }

@@ -156,10 +156,9 @@ namespace UnityEditor.Lumin.PostProcessor.Tasks
 			yield return new PackageFilter(Utils.PathHelper.Combine(_StagingArea, "Data", "StreamingAssets"), "*");
 			yield return new PackageFilter(Utils.PathHelper.Combine(_StagingArea, "Data", "UnitySubsystems"), "*");
 			yield return new PackageFilter(Utils.PathHelper.Combine(_StagingArea, "Icon"), "*", recursive: true); // Icon/Model and Icon/Portal
-			var cpp_lib_name = "c++_shared";
 			// Looks up the shared or static library; a null result throws here during enumeration,
 			// not when GetPackageFilters is first called.
-			var lib = _SDK.Toolchain.GetPathForLibrary(cpp_lib_name, SDK.BinaryType.SharedLibrary | SDK.BinaryType.StaticLibrary);
+			var lib = _SDK.Toolchain.GetPathForLibrary("c++_shared", SDK.BinaryType.SharedLibrary | SDK.BinaryType.StaticLibrary);
 			if (lib == null)
 				throw new System.Exception("Unable to locate c++ runtime in Lumin SDK!");
 			// This filter points into the SDK, outside the staging area, and matches only the

@@ -44,9 +44,7 @@ namespace UnityEditor.Lumin.PostProcessor.Tasks
 				}
 			}
 
-            var packagePath = resolvedPackagePath;
-
-            if(!File.Exists(packagePath))
+            if(!File.Exists(resolvedPackagePath))
                 throw new System.Exception(string.Format(kMissingPackageException, kUnityXRPackageName));
 
 			UnityEngine.Debug.Log(string.Format("Lumin SDK Found at {0}", sdk.Path));

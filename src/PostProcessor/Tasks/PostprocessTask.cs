@@ -303,15 +303,10 @@ internal class ExtractPlatformRequirementsTask : BasicTask
 
       // Cloning gives the context its own array rather than the public field's instance.
       var permissions = kDefaultPermissions.Clone() as string[];
-      if( m_PrivilegeAttributes.Count > 0 )
-      {
-        // This branch runs only when at least one attributed privilege type was included. It
-        // appends the attribute privileges.
-        permissions = permissions.Concat( m_PrivilegeAttributes.SelectMany( a => a.Privileges ) ).ToArray();
-      }
-      // The engine-type privileges are added with or without attributed types, and Distinct drops
-      // repeats, so the default plus "Internet" named twice gives two entries.
-      permissions = permissions.Concat( PrivilegesForEngineTypes( m_Checker ) ).Distinct().ToArray();
+      // The attribute privileges (none when no attributed privilege type was included) and the
+      // engine-type privileges are appended, and Distinct drops repeats, so the default plus
+      // "Internet" named twice gives two entries.
+      permissions = permissions.Concat( m_PrivilegeAttributes.SelectMany( a => a.Privileges ) ).Concat( PrivilegesForEngineTypes( m_Checker ) ).Distinct().ToArray();
 
       ctx.RequiredPermissions = permissions;
     }
